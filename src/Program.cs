@@ -18,9 +18,9 @@ namespace TELNOTRO
     //      with the game id and ticket from the link.
     internal static class Program
     {
-        private const string DOM = "play-server.example";
-        private const string SITE = "https://play-server.example";
-        private const string ZIP = "https://play-server.example/downloads/telnotro-cliente-pc-v2.zip";
+        private static readonly string DOM = Environment.GetEnvironmentVariable("TELNOTRO_DOM") ?? "play-server.example";
+        private static readonly string SITE = "https://" + DOM;
+        private static readonly string ZIP = SITE + "/downloads/telnotro-cliente-pc-v2.zip";
 
         private const string CA = "https://play-server.example/downloads/play-server-ca.crt";
         private const string CLIENT_EXE = "CarbonPlayerBeta.exe";
