@@ -29,7 +29,7 @@ tlnt "$B" 'bbclient://play?place=7&ticket=t' & answer Yes; wait $!
 check 'play with no client' 'launched $B && grep -qx -- "-t" "$(app $B)/launches.txt"'
 
 C=$(home)
-TELNOTRO_DOM=localhost:1 tlnt "$C" & answer OK; r=$?; sleep 1; kill $!; wait $!
+HOME=$C TELNOTRO_DOM=localhost:1 timeout 60 mono "$EXE" & answer OK; r=$?; sleep 1; kill $!; wait $!
 check 'install with the site unreachable' '[ $r = 0 ] && [ ! -e "$(app $C)" ] && [ ! -e "$(key $C)" ]'
 
 echo "$passed passed, $failed failed"
